@@ -118,70 +118,70 @@ namespace Opensubtitles
         //languages
         //-----------
         public static string ara = "ara";
-        public static string ara_path = System.Windows.Forms.Application.StartupPath + @"\flags\arabic.gif";
+        public static string ara_path = System.Windows.Forms.Application.StartupPath + @"/flags/arabic.gif";
         public static string bos = "bos";
-        public static string bos_path = System.Windows.Forms.Application.StartupPath + @"\flags\bosnian.gif";
+        public static string bos_path = System.Windows.Forms.Application.StartupPath + @"/flags/bosnian.gif";
         public static string bul = "bul";
-        public static string bul_path = System.Windows.Forms.Application.StartupPath + @"\flags\bulgarian.gif";
+        public static string bul_path = System.Windows.Forms.Application.StartupPath + @"/flags/bulgarian.gif";
         public static string hrv = "hrv";
-        public static string hrv_path = System.Windows.Forms.Application.StartupPath + @"\flags\croatian.gif";
+        public static string hrv_path = System.Windows.Forms.Application.StartupPath + @"/flags/croatian.gif";
         public static string cze = "cze";
-        public static string cze_path = System.Windows.Forms.Application.StartupPath + @"\flags\czech.gif";
+        public static string cze_path = System.Windows.Forms.Application.StartupPath + @"/flags/czech.gif";
         public static string dan = "dan";
-        public static string dan_path = System.Windows.Forms.Application.StartupPath + @"\flags\danish.gif";
+        public static string dan_path = System.Windows.Forms.Application.StartupPath + @"/flags/danish.gif";
         /// <summary>
         /// Each field's value is the language code passed to the search site. It can differ from
         /// the field name, as here, where nld holds "dut". The matching _path field is the flag
         /// image shown on the menu item.
         /// </summary>
         public static string nld = "dut";
-        public static string nld_path = System.Windows.Forms.Application.StartupPath + @"\flags\dutch.gif";
+        public static string nld_path = System.Windows.Forms.Application.StartupPath + @"/flags/dutch.gif";
         public static string eng = "eng";
-        public static string eng_path = System.Windows.Forms.Application.StartupPath + @"\flags\english.gif";
+        public static string eng_path = System.Windows.Forms.Application.StartupPath + @"/flags/english.gif";
         public static string est = "est";
-        public static string est_path = System.Windows.Forms.Application.StartupPath + @"\flags\estonian.gif";
+        public static string est_path = System.Windows.Forms.Application.StartupPath + @"/flags/estonian.gif";
         public static string fsi = "per";
-        public static string fsi_path = System.Windows.Forms.Application.StartupPath + @"\flags\farsi.gif";
+        public static string fsi_path = System.Windows.Forms.Application.StartupPath + @"/flags/farsi.gif";
         public static string fin = "fin";
-        public static string fin_path = System.Windows.Forms.Application.StartupPath + @"\flags\finnish.gif";
+        public static string fin_path = System.Windows.Forms.Application.StartupPath + @"/flags/finnish.gif";
         public static string fra = "fre";
-        public static string fra_path = System.Windows.Forms.Application.StartupPath + @"\flags\french.gif";
+        public static string fra_path = System.Windows.Forms.Application.StartupPath + @"/flags/french.gif";
         public static string deu = "ger";
-        public static string deu_path = System.Windows.Forms.Application.StartupPath + @"\flags\deutsch.gif";
+        public static string deu_path = System.Windows.Forms.Application.StartupPath + @"/flags/deutsch.gif";
         public static string grc = "ell";
-        public static string grc_path = System.Windows.Forms.Application.StartupPath + @"\flags\greek.gif";
+        public static string grc_path = System.Windows.Forms.Application.StartupPath + @"/flags/greek.gif";
         public static string isr = "heb";
-        public static string isr_path = System.Windows.Forms.Application.StartupPath + @"\flags\hebrew.gif";
+        public static string isr_path = System.Windows.Forms.Application.StartupPath + @"/flags/hebrew.gif";
         public static string hun = "hun";
-        public static string hun_path = System.Windows.Forms.Application.StartupPath + @"\flags\hungarian.gif";
+        public static string hun_path = System.Windows.Forms.Application.StartupPath + @"/flags/hungarian.gif";
         public static string ind = "ind";
-        public static string ind_path = System.Windows.Forms.Application.StartupPath + @"\flags\indonesian.gif";
+        public static string ind_path = System.Windows.Forms.Application.StartupPath + @"/flags/indonesian.gif";
         public static string ita = "ita";
-        public static string ita_path = System.Windows.Forms.Application.StartupPath + @"\flags\italian.gif";
+        public static string ita_path = System.Windows.Forms.Application.StartupPath + @"/flags/italian.gif";
         public static string nor = "nor";
-        public static string nor_path = System.Windows.Forms.Application.StartupPath + @"\flags\norwegian.gif";
+        public static string nor_path = System.Windows.Forms.Application.StartupPath + @"/flags/norwegian.gif";
         public static string pol = "pol";
-        public static string pol_path = System.Windows.Forms.Application.StartupPath + @"\flags\polish.gif";
+        public static string pol_path = System.Windows.Forms.Application.StartupPath + @"/flags/polish.gif";
         public static string por = "por";
-        public static string por_path = System.Windows.Forms.Application.StartupPath + @"\flags\portuguese.gif";
+        public static string por_path = System.Windows.Forms.Application.StartupPath + @"/flags/portuguese.gif";
         public static string bra = "pob";
-        public static string bra_path = System.Windows.Forms.Application.StartupPath + @"\flags\Portuguese-br.gif";
+        public static string bra_path = System.Windows.Forms.Application.StartupPath + @"/flags/Portuguese-br.gif";
         public static string rum = "rum";
-        public static string rum_path = System.Windows.Forms.Application.StartupPath + @"\flags\romanian.gif";
+        public static string rum_path = System.Windows.Forms.Application.StartupPath + @"/flags/romanian.gif";
         public static string rus = "rus";
-        public static string rus_path = System.Windows.Forms.Application.StartupPath + @"\flags\russian.gif";
+        public static string rus_path = System.Windows.Forms.Application.StartupPath + @"/flags/russian.gif";
         public static string zaf = "scc";
-        public static string zaf_path = System.Windows.Forms.Application.StartupPath + @"\flags\serbian.gif";
+        public static string zaf_path = System.Windows.Forms.Application.StartupPath + @"/flags/serbian.gif";
         public static string slk = "slo";
-        public static string slk_path = System.Windows.Forms.Application.StartupPath + @"\flags\slovak.gif";
+        public static string slk_path = System.Windows.Forms.Application.StartupPath + @"/flags/slovak.gif";
         public static string slv = "slv";
-        public static string slv_path = System.Windows.Forms.Application.StartupPath + @"\flags\slovenian.gif";
+        public static string slv_path = System.Windows.Forms.Application.StartupPath + @"/flags/slovenian.gif";
         public static string spa = "spa";
-        public static string spa_path = System.Windows.Forms.Application.StartupPath + @"\flags\spanish.gif";
+        public static string spa_path = System.Windows.Forms.Application.StartupPath + @"/flags/spanish.gif";
         public static string swe = "swe";
-        public static string swe_path = System.Windows.Forms.Application.StartupPath + @"\flags\swedish.gif";
+        public static string swe_path = System.Windows.Forms.Application.StartupPath + @"/flags/swedish.gif";
         public static string tur = "tur";
-        public static string tur_path = System.Windows.Forms.Application.StartupPath + @"\flags\turkish.gif";
+        public static string tur_path = System.Windows.Forms.Application.StartupPath + @"/flags/turkish.gif";
 
 
         /// <summary>

@@ -40,9 +40,10 @@ namespace WindowsShellMenu
         {
             foreach (var word in words)
             {
-                if (File.Exists(word))
+                bool isFile = File.Exists(word);
+                if (isFile)
                     FilesAddresses.Add(word);
-                if (File.Exists(word) || Directory.Exists(word))
+                if (isFile || Directory.Exists(word))
                     FilesDirectoriesDrivesAddresses.Add(word);
                 else
                     Arguments.Add(word);
@@ -174,17 +175,19 @@ namespace WindowsShellMenu
         static int Main(string[] args)
         {
             var names = Directory.Exists(ShellMenu.Folder) ? Directory.GetFiles(ShellMenu.Folder, "*.txt").Select(Path.GetFileNameWithoutExtension) : new string[0];
-            foreach (var name in names)
+            if (args.Length == 0)
             {
-                var items = ShellMenuItems.Load(name).Items;
-                if (args.Length == 0)
+                foreach (var name in names)
                 {
                     Console.WriteLine(name);
-                    Print(items, null, "  ");
-                    continue;
+                    Print(ShellMenuItems.Load(name).Items, null, "  ");
                 }
-                var extension = Path.GetExtension(args[0]).TrimStart('.').ToLowerInvariant();
-                var clicked = items.FirstOrDefault(item => item.Text == args[1] && IsShownFor(item, extension));
+                return 0;
+            }
+            var extension = Path.GetExtension(args[0]).TrimStart('.').ToLowerInvariant();
+            foreach (var name in names)
+            {
+                var clicked = ShellMenuItems.Load(name).Items.FirstOrDefault(item => item.Text == args[1] && IsShownFor(item, extension));
                 if (clicked != null && clicked.Command.Length > 0)
                 {
                     var words = clicked.Command.Skip(1).Concat(new[] { Path.GetFullPath(args[0]) });
@@ -192,8 +195,6 @@ namespace WindowsShellMenu
                     return 0;
                 }
             }
-            if (args.Length == 0)
-                return 0;
             Console.Error.WriteLine("No entry \"" + args[1] + "\" is shown for " + args[0]);
             return 1;
         }

@@ -29,9 +29,8 @@ namespace Opensubtitles
 
                 try
                 {
-                    // The hash is computed from every selected item joined together, while the
-                    // size below comes from FilesAddresses[0] alone.
-                    moviehash = ToHexadecimal(ComputeMovieHash(ArrayToString(ShellMenu.StartupCommand.FilesDirectoriesDrivesAddresses)));
+                    // The hash and the size below both come from the first selected file alone.
+                    moviehash = ToHexadecimal(ComputeMovieHash(ShellMenu.StartupCommand.FilesAddresses[0]));
                     var f = new FileInfo(ShellMenu.StartupCommand.FilesAddresses[0]);
                     moviesize = f.Length;
 
@@ -359,8 +358,7 @@ namespace Opensubtitles
 
 
         /// <summary>
-        /// Joins the items with no separator. With exactly one selected file, the result is that
-        /// file's path, which is what ComputeMovieHash opens.
+        /// Joins the items with no separator.
         /// </summary>
         static string ArrayToString(System.Collections.IEnumerable _arrayToConvert)
         {

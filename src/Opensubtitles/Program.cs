@@ -100,7 +100,7 @@ namespace Opensubtitles
         {
 
             var fieldRef = typeof(Program).GetField(field);
-            return (string)fieldRef.GetValue(null).ToString();
+            return fieldRef.GetValue(null).ToString();
 
         }
         /// <summary>

@@ -31,8 +31,7 @@ namespace Opensubtitles
                 {
                     // The hash and the size below both come from the first selected file alone.
                     moviehash = ToHexadecimal(ComputeMovieHash(ShellMenu.StartupCommand.FilesAddresses[0]));
-                    var f = new FileInfo(ShellMenu.StartupCommand.FilesAddresses[0]);
-                    moviesize = f.Length;
+                    moviesize = new FileInfo(ShellMenu.StartupCommand.FilesAddresses[0]).Length;
 
                     // Arguments[1] is the second item placed in the menu command: "all" or a
                     // language code such as "eng". It builds e.g.

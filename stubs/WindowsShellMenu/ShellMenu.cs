@@ -34,18 +34,14 @@ namespace WindowsShellMenu
     {
         public List<string> Arguments { get; } = new List<string>();
         public List<string> FilesAddresses { get; } = new List<string>();
-        public List<string> FilesDirectoriesDrivesAddresses { get; } = new List<string>();
 
         internal ShellMenuStartupCommand(IEnumerable<string> words)
         {
             foreach (var word in words)
             {
-                bool isFile = File.Exists(word);
-                if (isFile)
+                if (File.Exists(word))
                     FilesAddresses.Add(word);
-                if (isFile || Directory.Exists(word))
-                    FilesDirectoriesDrivesAddresses.Add(word);
-                else
+                else if (!Directory.Exists(word))
                     Arguments.Add(word);
             }
         }
